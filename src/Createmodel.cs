@@ -18,7 +18,7 @@ namespace Createmodel
     {
         string lowerUrl = url.ToLower();
 
-        if (lowerUrl.Length> 11 && lowerUrl.Substring(0, 11) == "xl://thunder")
+        if (lowerUrl.Length> 11 && lowerUrl.Substring(0, 12) == "xl://thunder")
         {
             var i = 0;
             var t = url;
@@ -27,7 +27,7 @@ namespace Createmodel
             {
                 t = t.Substring(0, i);
             }
-            byte[] data = Convert.FromBase64String(t.Substring(11));
+            byte[] data = Convert.FromBase64String(t.Substring(12));
             string decodedString = Encoding.Default.GetString(data).Replace("AA/", null);
             // The decoded text can itself be any supported link, so it goes through the same
             // dispatch again.
@@ -115,7 +115,7 @@ namespace Createmodel
             {
 
                 // 构造请求URL
-                string requestUrl = string.Format("http://btdb.io/api/v1/torrent/{0}/info", infoHash);
+                string requestUrl = string.Format("{0}/api/v1/torrent/{1}/info", Environment.GetEnvironmentVariable("BTDB_URL") ?? "http://btdb.io", infoHash);
 
                 // On failure this is null, and Regex.Matches then throws; the caller's catch
                 // absorbs that.
