@@ -81,7 +81,7 @@ namespace Createmodel
                     infoHash = Infohash;
                 }
             }
-            else if (p.Length > 8 && p.Substring(p.Length - 8, 8) == ".torrent")
+            else if (p.Length > 8 && p.ToLower().Substring(p.Length - 8, 8) == ".torrent")
             {
                 BDict Dict = BencodingUtils.HttpDecodeFile(p) as BDict;
 
@@ -140,7 +140,7 @@ namespace Createmodel
                                 m = Regex.Match(v, @"(https://www.*)");
                                 if (m.Success)
                                 {
-                                    if (_Action != null) _Action(new KeyValuePair<string, string>(name, string.Format("magnet:?xt=urn:btih:{0}&dn={1}", infoHash, m.Groups[1].Value)));
+                                    if (_Action != null) _Action(new KeyValuePair<string, string>(name, string.Format("magnet:?xt=urn:btih:{0}&dn={1}&tr={2}", infoHash, System.Web.HttpUtility.UrlEncode(name, Encoding.UTF8), m.Groups[1].Value)));
                                 }
                             }
                         }

@@ -53,7 +53,7 @@ namespace Tests
         [InlineData("{2}/x.torrent")]
         public void MagnetAndTorrentLinksAreLookedUp(string link)
         {
-            string magnet = string.Format("magnet:?xt=urn:btih:{0}&dn=https://www.tracker.test/announce", Hash);
+            string magnet = string.Format("magnet:?xt=urn:btih:{0}&dn={1}&tr=https://www.tracker.test/announce", Hash, System.Web.HttpUtility.UrlEncode(Name));
             Assert.Equal([new KeyValuePair<string, string>(Name, magnet)], Run(string.Format(link, Hash.ToLower(), Folder, Site)));
         }
 
