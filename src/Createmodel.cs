@@ -76,9 +76,7 @@ namespace Createmodel
                 {
                     // The hash becomes uppercase hex with the dashes removed, so a 20-byte hash
                     // gives 40 characters.
-                    string Infohash = BitConverter.ToString(BencodingUtils.CalculateTorrentInfoHash((BDict)Dict["info"])).Replace("-", "");
-
-                    infoHash = Infohash;
+                    infoHash = BitConverter.ToString(BencodingUtils.CalculateTorrentInfoHash((BDict)Dict["info"])).Replace("-", "");
                 }
             }
             else if (p.Length > 8 && p.ToLower().Substring(p.Length - 8, 8) == ".torrent")
@@ -87,9 +85,7 @@ namespace Createmodel
 
                 if (Dict != null)
                 {
-                    string Infohash = BitConverter.ToString(BencodingUtils.CalculateTorrentInfoHash((BDict)Dict["info"])).Replace("-", "");
-
-                    infoHash = Infohash;
+                    infoHash = BitConverter.ToString(BencodingUtils.CalculateTorrentInfoHash((BDict)Dict["info"])).Replace("-", "");
                 }
             }
             else
