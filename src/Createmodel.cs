@@ -42,7 +42,7 @@ namespace Createmodel
             {
                 GetBtihS(url, _Action);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             // Magnet and torrent links always return null; results reach the caller only through
@@ -56,7 +56,7 @@ namespace Createmodel
             {
                 GetBtihS(url, _Action);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             return null;
@@ -166,7 +166,7 @@ namespace Createmodel
             }
 
         }
-        catch (Exception e)
+        catch (Exception)
         {
         }
         finally
